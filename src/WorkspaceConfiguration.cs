@@ -140,10 +140,10 @@ namespace WebContent
     /// and no home address gives MissingBrowserConfig. The legacy keys are consulted only when the
     /// JSON key is absent or blank.
     /// </summary>
-    internal static WorkspaceConfigError DetectError(IDictionary<string, string> properties)
+    internal static Client.WorkspaceConfigError DetectError(IDictionary<string, string> properties)
     {
       if (properties == null)
-        return WorkspaceConfigError.MissingBrowserConfig;
+        return Client.WorkspaceConfigError.MissingBrowserConfig;
 
       var json = WebContentConfiguration.GetString(properties, null, WorkspaceConfigKey);
       if (!string.IsNullOrWhiteSpace(json))
@@ -151,13 +151,13 @@ namespace WebContent
         var configuration = Deserialize(json);
 
         if (configuration == null)
-          return WorkspaceConfigError.MalformedJson;
+          return Client.WorkspaceConfigError.MalformedJson;
 
         var settings = configuration.GetFirstWebContentSettings();
         if (settings == null || string.IsNullOrWhiteSpace(settings.HomeAddress))
-          return WorkspaceConfigError.MissingBrowserConfig;
+          return Client.WorkspaceConfigError.MissingBrowserConfig;
 
-        return WorkspaceConfigError.None;
+        return Client.WorkspaceConfigError.None;
       }
 
       // Preserve workspaces saved before the workspace config fix.
@@ -167,9 +167,9 @@ namespace WebContent
         "HomeAddress",
         "Address");
       if (!string.IsNullOrWhiteSpace(legacyAddress))
-        return WorkspaceConfigError.None;
+        return Client.WorkspaceConfigError.None;
 
-      return WorkspaceConfigError.MissingBrowserConfig;
+      return Client.WorkspaceConfigError.MissingBrowserConfig;
     }
 
     /// <summary>
@@ -181,7 +181,7 @@ namespace WebContent
       IDictionary<string, string> properties)
     {
       return string.Equals(itemName, NewWorkspacePlaceholderName, StringComparison.Ordinal) &&
-             DetectError(properties) != WorkspaceConfigError.None;
+             DetectError(properties) != Client.WorkspaceConfigError.None;
     }
   }
 

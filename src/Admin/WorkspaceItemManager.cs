@@ -151,7 +151,7 @@ namespace WebContent.Admin
             Dictionary<string, string> properties = item != null ? item.Properties : null;
 
             // Distinguishes a definition the workspace has never had from one that is present but damaged.
-            WorkspaceConfigError configError = WorkspaceConfiguration.DetectError(properties);
+            Client.WorkspaceConfigError configError = WorkspaceConfiguration.DetectError(properties);
 
             // Set first so the name appears whichever storage path fills the remaining fields.
             _userControl.WorkspaceName = item.Name;
@@ -181,7 +181,7 @@ namespace WebContent.Admin
 
                     // A definition can parse yet still carry a detected error, so the banner is
                     // decided after the fields are filled.
-                    if (configError != WorkspaceConfigError.None)
+                    if (configError != Client.WorkspaceConfigError.None)
                     {
                         this.SignalBrokenConfiguration(item, properties, configError);
                     }
@@ -213,7 +213,7 @@ namespace WebContent.Admin
             _userControl.EnableDevTools = WebContentConfiguration.GetBoolean(properties, false, "EnableDevTools");
             _userControl.FillContent();
 
-            if (configError != WorkspaceConfigError.None)
+            if (configError != Client.WorkspaceConfigError.None)
             {
                 this.SignalBrokenConfiguration(item, properties, configError);
                 // Returns so the banner just shown is not cleared again below.
@@ -233,7 +233,7 @@ namespace WebContent.Admin
         /// <param name="item">The workspace item being loaded.</param>
         /// <param name="properties">The raw item properties, used to decide whether the item is a new placeholder.</param>
         /// <param name="configError">The error detected by <see cref="WorkspaceConfiguration.DetectError"/>.</param>
-        private void SignalBrokenConfiguration(Item item, IDictionary<string, string> properties, WorkspaceConfigError configError)
+        private void SignalBrokenConfiguration(Item item, IDictionary<string, string> properties, Client.WorkspaceConfigError configError)
         {
             // A workspace nobody has saved yet gets its own passive state instead of a warning banner.
             if (WorkspaceConfiguration.IsUnfinishedNewWorkspace(item != null ? item.Name : null, properties))

@@ -14,7 +14,7 @@ namespace WebContent.Client
         private static readonly BrowserRegistry<BrowserInstance> _registry = new BrowserRegistry<BrowserInstance>();
         public static BrowserInstance GetBrowser(Guid id)
         {
-            return GetBrowser(id, new Uri(String.Empty), false);
+            return GetBrowser(id, new Uri(Resources.BrowserHomeAddress), false);
         }
 
         public static BrowserInstance GetBrowser(Guid id, Uri initialAddress, bool isIsolated)
