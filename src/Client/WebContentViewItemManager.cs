@@ -15,7 +15,9 @@ namespace WebContent.Client
         internal const string LastAddressKey = "LastAddress";
 
         /// <summary>Falls back to the view item's own id, as the snapshot lookup does.</summary>
-        internal Guid InstanceId => WebContentConfiguration.GetGuid(GetProperty, FQID != null ? FQID.ObjectId : Guid.Empty, "InstanceId");
+        internal Guid InstanceId => WebContentConfiguration.GetGuid(GetProperty, ViewItemId, "InstanceId");
+
+        private Guid ViewItemId => FQID != null ? FQID.ObjectId : Guid.Empty;
 
         internal string HomeAddress => WebContentConfiguration.NormalizeHomeAddress(WebContentConfiguration.GetString(GetProperty, null, "HomeAddress", "Address"));
 
@@ -51,8 +53,8 @@ namespace WebContent.Client
         public override void PropertiesLoaded()
         {
             IReadOnlyDictionary<string, string> snapshot;
-            if (!WorkspaceInstanceProperties.TryGet(WebContentConfiguration.GetGuid(GetProperty, Guid.Empty, "InstanceId"), out snapshot) &&
-                !WorkspaceInstanceProperties.TryGet(FQID != null ? FQID.ObjectId : Guid.Empty, out snapshot))
+            if (!WorkspaceInstanceProperties.TryGet(InstanceId, out snapshot) &&
+                !WorkspaceInstanceProperties.TryGet(ViewItemId, out snapshot))
             {
                 return;
             }
