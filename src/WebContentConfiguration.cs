@@ -156,8 +156,10 @@ namespace WebContent
       }
 
       // An explicit "scheme://" prefix that is not HTTP or HTTPS is rejected
-      // rather than being treated as part of the host name.
-      if (trimmedAddress.IndexOf("://", StringComparison.Ordinal) > 0)
+      // rather than being treated as part of the host name. A "://" after the
+      // first '/', '?' or '#' belongs to the path, query or fragment.
+      var schemeSeparator = trimmedAddress.IndexOf("://", StringComparison.Ordinal);
+      if (schemeSeparator > 0 && trimmedAddress.IndexOfAny(new[] { '/', '?', '#' }) > schemeSeparator)
         return false;
 
       // Interpret bare host names and host:port authorities, including queries

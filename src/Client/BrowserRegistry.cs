@@ -103,6 +103,12 @@ namespace WebContent.Client
             if (GetReferenceCount(id) > 0)
             {
                 _reclaimPending.TryAdd(id, 0);
+                // A last release between the read and the flag saw no pending reclaim, so the
+                // reclaim happens here instead.
+                if (GetReferenceCount(id) == 0 && _reclaimPending.TryRemove(id, out _))
+                {
+                    ReclaimNow(id, onReclaim);
+                }
                 return;
             }
 
