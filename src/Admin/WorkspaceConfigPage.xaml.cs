@@ -114,7 +114,7 @@ namespace WebContent.Admin
                 // 900 until a caller clamps it.
                 if (!double.TryParse(txtZoomLevel.Text, NumberStyles.Integer, CultureInfo.InvariantCulture, out value))
                 {
-                    return 100d;
+                    return WebContentConfiguration.DefaultZoomLevel;
                 }
 
                 return value;
@@ -206,7 +206,7 @@ namespace WebContent.Admin
             chkRememberLastAddress.IsChecked = false;
             chkHideToolbar.IsChecked = false;
             chkHideAddress.IsChecked = false;
-            ZoomLevel = 100d;
+            ZoomLevel = WebContentConfiguration.DefaultZoomLevel;
             chkClearBrowsingDataOnExit.IsChecked = false;
             chkAllowBackgroundBrowser.IsChecked = true;
             chkAllowAudioNotifications.IsChecked = true;

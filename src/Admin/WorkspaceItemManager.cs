@@ -202,7 +202,7 @@ namespace WebContent.Admin
             // Read after HideToolbar because it depends on it; a stored HideAddress=true with a
             // hidden toolbar loads as false.
             _userControl.HideAddress = WebContentConfiguration.GetBoolean(properties, false, "HideAddress") && !_userControl.HideToolbar;
-            _userControl.ZoomLevel = WebContentConfiguration.GetZoomLevel(properties, 100d, "ZoomLevel");
+            _userControl.ZoomLevel = WebContentConfiguration.GetZoomLevel(properties, WebContentConfiguration.DefaultZoomLevel, "ZoomLevel");
             _userControl.ClearBrowsingDataOnExit = WebContentConfiguration.GetBoolean(properties, false, "ClearBrowsingDataOnExit");
             // Background browsing and audio default to true when the property is absent, matching
             // the defaults for a new page.
@@ -316,7 +316,7 @@ namespace WebContent.Admin
             SetOrRemoveProperty(CurrentItem, "HideAddress", WebContentConfiguration.FormatBoolean(hideAddress));
             // The flat properties mirror the JSON definition below so that the flat-property
             // loading path reads the same settings.
-            SetOrRemoveProperty(CurrentItem, "ZoomLevel", WebContentConfiguration.FormatZoomLevel(_userControl?.ZoomLevel ?? 100d));
+            SetOrRemoveProperty(CurrentItem, "ZoomLevel", WebContentConfiguration.FormatZoomLevel(_userControl?.ZoomLevel ?? WebContentConfiguration.DefaultZoomLevel));
             SetOrRemoveProperty(CurrentItem, "ClearBrowsingDataOnExit", WebContentConfiguration.FormatBoolean(_userControl?.ClearBrowsingDataOnExit ?? false));
             SetOrRemoveProperty(CurrentItem, "AllowBackgroundBrowser", WebContentConfiguration.FormatBoolean(_userControl?.AllowBackgroundBrowser ?? true));
             SetOrRemoveProperty(CurrentItem, "AllowAudioNotifications", WebContentConfiguration.FormatBoolean(_userControl?.AllowAudioNotifications ?? true));
@@ -332,7 +332,7 @@ namespace WebContent.Admin
                 webContent.HideAddress = hideAddress;
                 // Clamped here because ZoomLevel returns unclamped text values, such as 900 typed
                 // into the box.
-                webContent.ZoomLevel = WebContentConfiguration.ClampZoomLevel(_userControl?.ZoomLevel ?? 100d);
+                webContent.ZoomLevel = WebContentConfiguration.ClampZoomLevel(_userControl?.ZoomLevel ?? WebContentConfiguration.DefaultZoomLevel);
                 webContent.RememberLastAddress = _userControl?.RememberLastAddress ?? false;
                 webContent.ClearBrowsingDataOnExit = _userControl?.ClearBrowsingDataOnExit ?? false;
                 webContent.AllowBackgroundBrowser = _userControl?.AllowBackgroundBrowser ?? true;
@@ -343,7 +343,7 @@ namespace WebContent.Admin
             }
 
             // Written last so the definition reflects every field validated and copied above.
-            SetOrRemoveProperty(CurrentItem, "WorkspaceConfig", serializedConfig.Serialize());
+            SetOrRemoveProperty(CurrentItem, WorkspaceConfiguration.WorkspaceConfigKey, serializedConfig.Serialize());
 
             Configuration.Instance.SaveItemConfiguration(
                 WebContentPluginDefinition.PluginId,
@@ -382,11 +382,11 @@ namespace WebContent.Admin
             };
 
             // Create a brand new logical Item
-            CurrentItem = new Item(fqid, "Enter a name");
+            CurrentItem = new Item(fqid, WorkspaceConfiguration.NewWorkspacePlaceholderName);
 
             // Seed the new item with a default JSON definition.
             WorkspaceConfiguration defaultConfig = WorkspaceConfiguration.CreateDefault(string.Empty);
-            SetOrRemoveProperty(CurrentItem, "WorkspaceConfig", defaultConfig.Serialize());
+            SetOrRemoveProperty(CurrentItem, WorkspaceConfiguration.WorkspaceConfigKey, defaultConfig.Serialize());
 
             EnvironmentManager.Instance.Log(false, "WorkspaceItemManager", $"Creating new workspace item. FQID: {fqid}.");
 

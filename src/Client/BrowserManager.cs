@@ -59,12 +59,12 @@ namespace WebContent.Client
                 // storage.
                 creationProperties.ProfileName = string.Empty;
             }
-            var wv2 = new WebView2
+            var webView = new WebView2
             {
                 CreationProperties = creationProperties,
                 Source = initialAddress
             };
-            return new BrowserInstance(wv2, id);
+            return new BrowserInstance(webView, id);
         }
 
         public static bool TryGetBrowser(Guid id, out BrowserInstance browser)

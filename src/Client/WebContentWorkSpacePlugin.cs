@@ -95,11 +95,7 @@ namespace WebContent.Client
             ViewAndLayoutItem.Name = _workspaceName;
             // A single view item covering the whole layout; slot 0 is the only one the other
             // methods read.
-            List<Rectangle> layouts = new List<Rectangle>
-            {
-                new Rectangle(0, 0, 1000, 1000)
-            };
-            ViewAndLayoutItem.Layout = layouts.ToArray();
+            ViewAndLayoutItem.Layout = new[] { new Rectangle(0, 0, 1000, 1000) };
 
             _messageRegistrations.Add(EnvironmentManager.Instance.RegisterReceiver(ShownWorkSpaceChangedReceiver,
                 new MessageIdFilter(MessageId.SmartClient.ShownWorkSpaceChangedIndication)));

@@ -23,7 +23,7 @@ namespace WebContent.Client
             {
                 // Items that lack the GENERIC_READ permission are left out of the result; only the
                 // ids of permitted items are collected.
-                List<Item> permittedList = SecurityAccess.BuildPermissionList(workspaces.ToList(), "GENERIC_READ");
+                List<Item> permittedList = SecurityAccess.BuildPermissionList(workspaces.ToList(), WorkspacePermission.View);
                 HashSet<Guid> permittedIds = new HashSet<Guid>();
                 if (permittedList == null)
                 {

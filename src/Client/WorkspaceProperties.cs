@@ -20,9 +20,9 @@ namespace WebContent.Client
             // change to any source key marks the definition as changed.
             Dictionary<string, string> properties = new Dictionary<string, string>
             {
-                { "WorkspaceId", workspaceId.ToString() },
+                { WorkspaceViewItemSync.WorkspaceIdKey, workspaceId.ToString() },
                 { "WorkspaceName", workspaceName },
-                { "DefinitionFingerprint", WorkspaceDefinitionFingerprint.Compute(workspaceName, sourceProperties) }
+                { WorkspaceViewItemSync.FingerprintKey, WorkspaceDefinitionFingerprint.Compute(workspaceName, sourceProperties) }
             };
 
             WorkspaceItemSettings itemSettings = WorkspaceConfiguration.GetFirstWebContentSettings(sourceProperties);
@@ -65,7 +65,7 @@ namespace WebContent.Client
 
             properties["HideAddress"] = WebContentConfiguration.FormatBoolean(hideAddressValue);
             // The zoom level defaults to 100 when it is missing.
-            properties["ZoomLevel"] = WebContentConfiguration.FormatZoomLevel(WebContentConfiguration.GetZoomLevel(sourceProperties, 100d, "ZoomLevel"));
+            properties["ZoomLevel"] = WebContentConfiguration.FormatZoomLevel(WebContentConfiguration.GetZoomLevel(sourceProperties, WebContentConfiguration.DefaultZoomLevel, "ZoomLevel"));
             properties["RememberLastAddress"] = WebContentConfiguration.FormatBoolean(WebContentConfiguration.GetBoolean(sourceProperties, false, "RememberLastAddress"));
             properties["ClearBrowsingDataOnExit"] = WebContentConfiguration.FormatBoolean(WebContentConfiguration.GetBoolean(sourceProperties, false, "ClearBrowsingDataOnExit"));
             // These two default to true in the flat branch; every other boolean defaults to false.
