@@ -160,7 +160,7 @@ namespace WebContent
         return Client.WorkspaceConfigError.None;
       }
 
-      // Preserve workspaces saved before the workspace config fix.
+      // Workspaces saved without a JSON definition keep their address in the flat keys.
       var legacyAddress = WebContentConfiguration.GetString(
         properties,
         string.Empty,

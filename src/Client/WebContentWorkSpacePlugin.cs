@@ -77,7 +77,7 @@ namespace WebContent.Client
             {
                 Notification = _configErrorNotification;
                 EnvironmentManager.Instance.Log(true, nameof(WebContentWorkSpacePlugin),
-                    $"Configuration error for workspace '{_workspaceName}' ({_workspaceId}): {WorkspaceConfigErrorText.Describe(_configError)} The tab stays visible with a WorkSpaceNotification (ticket #9).");
+                    $"Configuration error for workspace '{_workspaceName}' ({_workspaceId}): {WorkspaceConfigErrorText.Describe(_configError)} The tab stays visible with a WorkSpaceNotification.");
             }
 
             // A failure in LoadProperties is logged and Init goes on, so the layout and receivers
@@ -226,7 +226,7 @@ namespace WebContent.Client
                 if (!_workspaceProperties.TryGetValue(WorkspaceViewItemSync.FingerprintKey, out var expectedFingerprint) ||
                     string.IsNullOrEmpty(expectedFingerprint))
                 {
-                    // No fingerprint to compare against (COM-free snapshot): keep pre-#15 behaviour.
+                    // No fingerprint to compare against (COM-free snapshot): the view item counts as current.
                     return true;
                 }
 

@@ -1,7 +1,7 @@
 namespace WebContent.Client
 {
     /// <summary>
-    /// Configuration problem detected on a WorkSpace item (ticket #9). A workspace with an
+    /// Configuration problem detected on a WorkSpace item. A workspace with an
     /// erroneous configuration stays visible — it never is removed solely because of this.
     /// </summary>
     public enum WorkspaceConfigError

@@ -6,7 +6,7 @@ namespace WebContent.Client
 {
     /// <summary>
     /// Neutral snapshot of one Workspace item discovered through the server configuration API
-    /// (<c>ExtensionDefinition</c> node; see docs/WORKSPACE_INAPP_FEASIBILITY.md). Built from plain
+    /// (<c>ExtensionDefinition</c> node). Built from plain
     /// values so the filtering and property-mapping rules are unit testable without the Smart Client SDK.
     /// </summary>
     internal sealed class WorkspaceDefinition
@@ -46,13 +46,13 @@ namespace WebContent.Client
 
         /// <summary>
         /// True when the workspace can be shown as a tab at all. A workspace without a name
-        /// is hidden rather than shown as an empty Web Content tab (ticket #9).
+        /// is hidden rather than shown as an empty Web Content tab.
         /// </summary>
         public bool IsDisplayable => !string.IsNullOrWhiteSpace(Name);
 
         /// <summary>
         /// Configuration problem detected on the source properties, or <see cref="WorkspaceConfigError.None"/>
-        /// when the configuration is usable (ticket #9).
+        /// when the configuration is usable.
         /// </summary>
         public WorkspaceConfigError ConfigurationError => WorkspaceConfiguration.DetectError(SourceProperties);
 

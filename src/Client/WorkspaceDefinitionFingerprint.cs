@@ -9,7 +9,7 @@ namespace WebContent.Client
     /// Deterministic fingerprint of a Workspace item's source-property snapshot, used to detect that a
     /// Management Client edit landed on a different definition than the tab currently on screen (ID reuse
     /// across workspaces): the Web Content view item persists <c>WorkspaceId</c> + fingerprint as its own
-    /// properties and is re-provisioned when it no longer matches (ticket #15).
+    /// properties and is re-provisioned when it no longer matches.
     /// </summary>
     internal static class WorkspaceDefinitionFingerprint
     {

@@ -9,8 +9,7 @@ namespace WebContent.Client
     /// (<c>WorkspaceId</c>/<c>InstanceId</c>/<c>HomeAddress</c>/<c>ShowBrowser</c>/...) it was provisioned under.
     /// The workspace plugin registers its property snapshot under the published <c>InstanceId</c> (see
     /// <see cref="WebContentWorkSpacePlugin"/>); when the Smart Client instantiates the child view item we look that
-    /// snapshot up here so the settings provider still receives <c>InstanceIdSource.Workspace</c>
-    /// (feasibility doc §9).
+    /// snapshot up here so the settings provider still receives <c>InstanceIdSource.Workspace</c>.
     /// </summary>
     internal static class WorkspaceInstanceProperties
     {
@@ -42,7 +41,7 @@ namespace WebContent.Client
         }
 
         /// <summary>
-        /// The publication-time seed to deliver for the value-injection fallback (ticket #15).
+        /// The publication-time seed to deliver for the value-injection fallback.
         /// <c>WebContentWorkSpacePlugin.Init()</c> registers its property snapshot twice — under <c>InstanceId</c>
         /// and under the workspace item id, and the lookup is last-writer-wins — so <c>TryGet(InstanceId)</c>
         /// frequently aliases the *newest* workspace publication to the *oldest* view item, whose

@@ -7,8 +7,7 @@ using VideoOS.Platform.Util;
 namespace WebContent.Client
 {
     /// <summary>
-    /// Evaluates VIEW permission (Organizer: "Workspaces sichtbar/konfigurierbar machen" via Benutzerrollen,
-    /// see MS_KB 000032084) for Workspace items discovered through the ExtensionDefinition generator.
+    /// Evaluates VIEW permission for Workspace items discovered through the ExtensionDefinition generator.
     /// </summary>
     internal sealed class WorkspacePermissionEvaluator
     {

@@ -5,8 +5,7 @@ namespace WebContent.Client
 {
     /// <summary>
     /// Merges the public Workspace item configuration contract into the property map a Smart Client-owned Workspace
-    /// view reports from <c>WorkSpacePlugin.Properties</c>
-    /// (docs/WORKSPACE_INAPP_FEASIBILITY.md sections 3.3 and 7.4). Pure mapping logic, unit testable without the SDK.
+    /// view reports from <c>WorkSpacePlugin.Properties</c>. Pure mapping logic, unit testable without the SDK.
     /// </summary>
     internal static class WorkspaceProperties
     {

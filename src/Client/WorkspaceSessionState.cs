@@ -13,8 +13,7 @@ namespace WebContent.Client
     ///   with different settings/toolbar config can never carry a URL over.
     /// * Recording only the newest committed URL keeps "one committed URL per browser instance" semantics.
     /// * A URL belonging to a workspace the user never actually entered (credential URLs!) must be wiped by
-    ///   <see cref="Reset"/>/<see cref="ShouldResetOnDefinitionUpdate"/> instead — see
-    ///   rules/security-website-credentials.md.
+    ///   <see cref="Reset"/>/<see cref="ShouldResetOnDefinitionUpdate"/> instead.
     /// </summary>
     internal static class WorkspaceSessionState
     {
